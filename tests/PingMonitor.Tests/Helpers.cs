@@ -1,0 +1,48 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using log4net.Appender;
+using log4net.Config;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace PingMonitor.Tests
+{
+    static class Helpers
+    {
+        public static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", ".."));
+
+        public static string NewFolder()
+        {
+            string d = Path.Combine(Path.GetTempPath(), "pm-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(d);
+            return d;
+        }
+
+        public static MemoryAppender CaptureLog()
+        {
+            var log = new MemoryAppender();
+            BasicConfigurator.Configure(log);
+            return log;
+        }
+
+        /// <summary>
+        /// Answers the next message box with the given button, as a user would click it.
+        /// </summary>
+        public static Timer AnswerNextMessageBox(DialogResult answer)
+        {
+            var t = new Timer() { Interval = 200 };
+            t.Tick += (s, e) =>
+            {
+                Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm");
+                if (box == null) return;
+                t.Stop();
+                box.DialogResult = answer;
+            };
+            t.Start();
+            return t;
+        }
+    }
+}
