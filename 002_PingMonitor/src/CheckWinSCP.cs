@@ -32,7 +32,7 @@ namespace PingMonitor
         /// </summary>
         [JsonProperty(Required = Required.Always, DefaultValueHandling = DefaultValueHandling.Include), JsonConverter(typeof(StringEnumConverter))]
         public Protocol Protocol { get; set; }
-        [JsonProperty(Required = Required.AllowNull, DefaultValueHandling = DefaultValueHandling.Ignore), JsonConverter(typeof(StringEnumConverter))]
+        [JsonProperty(Required = Required.Default, DefaultValueHandling = DefaultValueHandling.Ignore), JsonConverter(typeof(StringEnumConverter))]
         public FtpSecure FtpSecure { get; set; }
         [JsonProperty(Required = Required.Always)]
         public string Host { get; set; }

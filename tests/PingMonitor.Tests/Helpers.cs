@@ -29,17 +29,19 @@ namespace PingMonitor.Tests
         }
 
         /// <summary>
-        /// Answers the next message box with the given button, as a user would click it.
+        /// Answers the next message boxes, in turn, with the given buttons, as a user would click
+        /// them.
         /// </summary>
-        public static Timer AnswerNextMessageBox(DialogResult answer)
+        public static Timer AnswerMessageBoxes(params DialogResult[] answers)
         {
+            var queue = new System.Collections.Generic.Queue<DialogResult>(answers);
             var t = new Timer() { Interval = 200 };
             t.Tick += (s, e) =>
             {
-                Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm");
+                Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm" && f.Visible);
                 if (box == null) return;
-                t.Stop();
-                box.DialogResult = answer;
+                box.DialogResult = queue.Dequeue();
+                if (queue.Count == 0) t.Stop();
             };
             t.Start();
             return t;

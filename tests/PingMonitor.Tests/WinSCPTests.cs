@@ -10,10 +10,16 @@ namespace PingMonitor.Tests
     /// Runs against the local SSH and FTP servers started by tests/servers.sh, which serve
     /// /tmp/pingmonitor-tests/remote (the FTP root) to the user pmtest.
     /// </summary>
-    public class WinSCPTests
+    public class WinSCPTests : IDisposable
     {
         const string Remote = "/tmp/pingmonitor-tests/remote";
         readonly string _folder = "t" + Guid.NewGuid().ToString("N");
+
+        public void Dispose()
+        {
+            if (System.IO.Directory.Exists(Path.Combine(Remote, _folder)))
+                System.IO.Directory.Delete(Path.Combine(Remote, _folder), true);
+        }
 
         string AddFile(string name, string content, double ageDays = 0)
         {
@@ -84,8 +90,7 @@ namespace PingMonitor.Tests
         {
             AddFile("ok.log", "line one\nall good\n");
             AddFile("ko.log", "line one\nERROR: disk\n");
-            AddFile("latin.log", "\u00e9t\u00e9\n").ToString();
-            File.WriteAllBytes(Path.Combine(Remote, _folder, "latin.log"), new byte[] { 0xE9, 0x74, 0xE9, 0x0A });
+            File.WriteAllBytes(AddFile("latin.log", ""), new byte[] { 0xE9, 0x74, 0xE9, 0x0A });
             CheckWinSCP c = NewCheck(Protocol.Ftp, CheckWinSCP.WSType.FILEEXISTS);
             c.KeepFileIfMatchContentRegex = "^ERROR";
             Assert.Throws<NoLogException>(() => c.CheckNow());
@@ -114,7 +119,7 @@ namespace PingMonitor.Tests
             PingMonitorEngine.RunCheck(c);
             Assert.Equal(1, c.NbFails);
 
-            using (Helpers.AnswerNextMessageBox(DialogResult.Yes))
+            using (Helpers.AnswerMessageBoxes(DialogResult.Yes))
                 c.ResetNbFails(true);
             CheckWinSCP reloaded = NewCheck(Protocol.Sftp, CheckWinSCP.WSType.FILEEXISTS);
             reloaded.NBDays = 1;
@@ -122,12 +127,11 @@ namespace PingMonitor.Tests
             reloaded.CheckNow();
             Assert.Equal("No file", reloaded.LastMessage);
 
-            AddFile("b.csv", "2").ToString();
-            File.SetLastWriteTime(Path.Combine(Remote, _folder, "b.csv"), DateTime.Now.AddMinutes(1));
+            File.SetLastWriteTime(AddFile("b.csv", "2"), DateTime.Now.AddMinutes(1));
             Assert.Throws<NoLogException>(() => reloaded.CheckNow());
             Assert.EndsWith("/b.csv", reloaded.LastMessage);
 
-            using (Helpers.AnswerNextMessageBox(DialogResult.No))
+            using (Helpers.AnswerMessageBoxes(DialogResult.No))
                 reloaded.ResetNbFails(true);
             Assert.Throws<NoLogException>(() => reloaded.CheckNow());
             Assert.StartsWith("2 file(s)", reloaded.LastMessage);

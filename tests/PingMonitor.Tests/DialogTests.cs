@@ -1,0 +1,48 @@
+using System;
+using System.IO;
+using System.Linq;
+using Microsoft.Win32;
+using Xunit;
+
+namespace PingMonitor.Tests
+{
+    public class DialogTests
+    {
+        [Fact]
+        public void ExecuteNowRunsExactlyTheCheckedChecks()
+        {
+            PingMonitorEngine.Checks.Clear();
+            foreach (string name in new[] { "one", "two", "three" })
+                PingMonitorEngine.Checks.Add(new CheckPlugin() { Name = name, Dll = "missing.dll" });
+            using (F_LIST f = PingMonitorApplicationContext.NewExecuteList())
+            {
+                Assert.Equal(new[] { "one", "two", "three" }, f.clb_list.Items.Cast<F_LIST.Item>().Select(i => i.Text));
+                f.clb_list.SetItemChecked(0, true);
+                f.clb_list.SetItemChecked(2, true);
+                PingMonitorApplicationContext.ExecuteChecked(f);
+            }
+            Assert.Equal(new[] { 1, 0, 1 }, PingMonitorEngine.Checks.Select(c => c.NbFails));
+        }
+
+        [Fact]
+        public void MadeUpKeyLeavesProgramUnregistered()
+        {
+            using (RegistryKey rk = Registry.CurrentUser.CreateSubKey(@"Software\Zendalia\PingMonitor"))
+            {
+                rk.SetValue("Name", "Someone");
+                rk.SetValue("Email", "someone@example.org");
+                rk.SetValue("Key", Convert.ToBase64String(new byte[64]));
+            }
+            try
+            {
+                F_REGISTER.Init();
+                Assert.False(F_REGISTER.IsRegistered);
+                Assert.Null(F_REGISTER.GetHashedKey());
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(@"Software\Zendalia\PingMonitor");
+            }
+        }
+    }
+}
