@@ -1,6 +1,7 @@
 using System;
-using System.IO;
+using System.Drawing;
 using System.Linq;
+using System.Windows.Forms;
 using Microsoft.Win32;
 using Xunit;
 
@@ -22,6 +23,30 @@ namespace PingMonitor.Tests
                 PingMonitorApplicationContext.ExecuteChecked(f);
             }
             Assert.Equal(new[] { 1, 0, 1 }, PingMonitorEngine.Checks.Select(c => c.NbFails));
+        }
+
+        [Fact]
+        public void ViewLastResultShowsTheFailureInRedBold()
+        {
+            CheckPlugin c = new CheckPlugin() { Name = "addin", Dll = "missing.dll" };
+            PingMonitorEngine.RunCheck(c);
+            c.CreateMenu().MenuItems.Cast<MenuItem>().Single(m => m.Text == "View last result").PerformClick();
+            using (F_LONG_MESSAGE f = Application.OpenForms.OfType<F_LONG_MESSAGE>().Last())
+            {
+                RichTextBox box = f.Controls.OfType<RichTextBox>().Single();
+                Assert.Equal("addin", f.Text);
+                Assert.Matches("Plugin not found : .*missing.dll$", box.Text.Trim());
+                box.Select(box.Text.IndexOf("Problem with addin"), 7);
+                Assert.Equal(Color.Red.ToArgb(), box.SelectionColor.ToArgb());
+                Assert.True(box.SelectionFont.Bold);
+            }
+        }
+
+        [Fact]
+        public void PerformanceMonitorShowsAllInstancesOfTheCounter()
+        {
+            using (F_PerfMon f = new F_PerfMon("host1", "Processor", "% Processor Time", null))
+                Assert.Equal(@"\\host1\Processor(*)\% Processor Time", f.Controls.OfType<AxSystemMonitor.AxSystemMonitor>().Single().Items[0]);
         }
 
         [Fact]
