@@ -19,12 +19,7 @@ namespace PingMonitor.Tests
 
         static string WriteList(string freeSpace)
         {
-            string root = Helpers.NewFolder();
-            string ns = Path.Combine(root, "server1", "root", "cimv2");
-            Directory.CreateDirectory(ns);
-            File.WriteAllText(Path.Combine(ns, "Win32_LogicalDisk.json"), "[{\"FreeSpace\":" + freeSpace + "}]");
-            Environment.SetEnvironmentVariable("PINGMONITOR_WMI_ROOT", root);
-            string file = Path.Combine(root, "list.json");
+            string file = Path.Combine(Helpers.WmiHost("[{\"FreeSpace\":" + freeSpace + "}]"), "list.json");
             File.WriteAllText(file, List);
             return file;
         }
@@ -34,7 +29,7 @@ namespace PingMonitor.Tests
         {
             var log = Helpers.CaptureLog();
             string file = WriteList("3000");
-            Assert.True(PingMonitorEngine.LoadList(file), string.Join("\n", log.GetEvents().Select(e => e.RenderedMessage + e.ExceptionObject)));
+            Assert.True(PingMonitorEngine.LoadList(file));
             Assert.Equal(new[] { typeof(CheckWMI), typeof(CheckWinSCP) }, PingMonitorEngine.Checks.Select(c => c.GetType()));
             CheckWMI wmi = (CheckWMI)PingMonitorEngine.Checks[0];
 

@@ -21,6 +21,19 @@ namespace PingMonitor.Tests
             return d;
         }
 
+        /// <summary>
+        /// A WMI stand-in root holding the host server1 with the given Win32_LogicalDisk rows.
+        /// </summary>
+        public static string WmiHost(string logicalDisks)
+        {
+            string root = NewFolder();
+            string ns = Path.Combine(root, "server1", "root", "cimv2");
+            Directory.CreateDirectory(ns);
+            File.WriteAllText(Path.Combine(ns, "Win32_LogicalDisk.json"), logicalDisks);
+            Environment.SetEnvironmentVariable("PINGMONITOR_WMI_ROOT", root);
+            return root;
+        }
+
         public static MemoryAppender CaptureLog()
         {
             var log = new MemoryAppender();

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using Xunit;
 
 namespace PingMonitor.Tests
@@ -8,12 +7,7 @@ namespace PingMonitor.Tests
     {
         static CheckWMI NewCheck(WMIType type, string wql, string host = "server1")
         {
-            string root = Helpers.NewFolder();
-            string ns = Path.Combine(root, "server1", "root", "cimv2");
-            Directory.CreateDirectory(ns);
-            File.WriteAllText(Path.Combine(ns, "Win32_LogicalDisk.json"),
-                "[{\"DeviceID\":\"C:\",\"DriveType\":3,\"FreeSpace\":1000},{\"DeviceID\":\"D:\",\"DriveType\":3,\"FreeSpace\":3000},{\"DeviceID\":\"E:\",\"DriveType\":5,\"FreeSpace\":9000}]");
-            Environment.SetEnvironmentVariable("PINGMONITOR_WMI_ROOT", root);
+            Helpers.WmiHost("[{\"DeviceID\":\"C:\",\"DriveType\":3,\"FreeSpace\":1000},{\"DeviceID\":\"D:\",\"DriveType\":3,\"FreeSpace\":3000},{\"DeviceID\":\"E:\",\"DriveType\":5,\"FreeSpace\":9000}]");
             return new CheckWMI() { Name = "wmi", Host = host, Wql = wql, Type = type, Property = "FreeSpace" };
         }
 
