@@ -132,11 +132,11 @@ namespace PingMonitor
                 Password = Pass,
                 FtpSecure = FtpSecure
             };
-            // An explicit FTPS connection verifies a TLS certificate, while every other case is
-            // checked as an SSH host key.
+            // An SFTP or SCP connection checks an SSH host key, while every other protocol (FTPS,
+            // explicit or implicit, and the other TLS protocols) verifies a TLS certificate.
             if (!String.IsNullOrEmpty(FingerPrint))
             {
-                if (FtpSecure == FtpSecure.Explicit)
+                if (Protocol != Protocol.Sftp && Protocol != Protocol.Scp)
                     sessionOptions.TlsHostCertificateFingerprint = FingerPrint;
                 else
                     sessionOptions.SshHostKeyFingerprint = FingerPrint;

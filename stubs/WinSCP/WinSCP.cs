@@ -13,7 +13,7 @@ using Renci.SshNet.Common;
 
 namespace WinSCP
 {
-    public enum Protocol { Sftp, Ftp }
+    public enum Protocol { Sftp, Scp, Ftp }
 
     public enum FtpSecure { None, Implicit, Explicit }
 
@@ -63,10 +63,14 @@ namespace WinSCP
 
         public void Open(SessionOptions options)
         {
-            if (options.Protocol == Protocol.Sftp)
-                OpenSftp(options);
-            else
+            // An SSH host key can only be checked on a session that runs over SSH. SCP sessions are
+            // served over SFTP, on the same SSH server.
+            if (options.Protocol == Protocol.Ftp && !String.IsNullOrEmpty(options.SshHostKeyFingerprint))
+                throw new ArgumentException("SshHostKeyFingerprint is set for a session that does not run over SSH.");
+            if (options.Protocol == Protocol.Ftp)
                 OpenFtp(options);
+            else
+                OpenSftp(options);
         }
 
         void OpenSftp(SessionOptions options)

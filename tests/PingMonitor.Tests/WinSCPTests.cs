@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Windows.Forms;
 using WinSCP;
 using Xunit;
@@ -146,6 +148,22 @@ namespace PingMonitor.Tests
 
             c = NewCheck(Protocol.Ftp, CheckWinSCP.WSType.FILENOTEXISTS);
             c.Pass = "wrong";
+            Assert.ThrowsAny<Exception>(() => c.CheckNow());
+        }
+
+        [Fact]
+        public void ImplicitFtpsChecksTheCertificateFingerprint()
+        {
+            AddFile("a.csv", "1");
+            CheckWinSCP c = NewCheck(Protocol.Ftp, CheckWinSCP.WSType.FILENOTEXISTS);
+            c.FtpSecure = FtpSecure.Implicit;
+            c.Port = 2990;
+            using (SHA256 sha = SHA256.Create())
+                c.FingerPrint = BitConverter.ToString(sha.ComputeHash(new X509Certificate2("/tmp/pingmonitor-tests/ftps.crt").RawData)).Replace('-', ':');
+            c.CheckNow();
+            Assert.Equal("1 file(s)", c.LastMessage);
+
+            c.FingerPrint = "00" + c.FingerPrint.Substring(2);
             Assert.ThrowsAny<Exception>(() => c.CheckNow());
         }
     }
