@@ -52,46 +52,50 @@ namespace PingMonitor
             m.Connect();
 
             ObjectQuery oq = new ObjectQuery(Wql);
-            ManagementObjectSearcher query1 = new ManagementObjectSearcher(m, oq)
+            using (ManagementObjectSearcher query1 = new ManagementObjectSearcher(m, oq)
             {
                 Options = { Timeout = TimeSpan.FromMilliseconds(Timeout) }
-            };
-
-            switch (Type)
+            })
             {
-                case WMIType.MAX:
-                    // Starts at 0, so an empty result reports a maximum of 0 and never alerts.
-                    ulong max = 0;
-                    foreach (ManagementObject o in query1.Get().OfType<ManagementObject>())
-                    {
-                        // Every returned object must carry Property with a value convertible to
-                        // UInt64, otherwise the check throws.
-                        ulong v = Convert.ToUInt64(o.Properties[Property].Value);
-                        max = Math.Max(max, v);
-                    }
-                    // The comparison is strictly greater than, so a value equal to Threshold
-                    // passes.
-                    if (max > Threshold)
-                    {
-                        LastMessage = String.Format(Properties.Resources.MaxValueOver, max, Threshold);
-                        throw new NoLogException();
-                    }
-                    else
-                        LastMessage = String.Format(Properties.Resources.MaxValue, max);
-                    break;
+                switch (Type)
+                {
+                    case WMIType.MAX:
+                        // Starts at 0, so an empty result reports a maximum of 0 and never alerts.
+                        ulong max = 0;
+                        using (ManagementObjectCollection rows = query1.Get())
+                            foreach (ManagementObject o in rows.OfType<ManagementObject>())
+                            {
+                                // Every returned object must carry Property with a value
+                                // convertible to UInt64, otherwise the check throws.
+                                ulong v = Convert.ToUInt64(o.Properties[Property].Value);
+                                max = Math.Max(max, v);
+                            }
+                        // The comparison is strictly greater than, so a value equal to Threshold
+                        // passes.
+                        if (max > Threshold)
+                        {
+                            LastMessage = String.Format(Properties.Resources.MaxValueOver, max, Threshold);
+                            throw new NoLogException();
+                        }
+                        else
+                            LastMessage = String.Format(Properties.Resources.MaxValue, max);
+                        break;
 
-                case WMIType.COUNT:
-                    int i = query1.Get().OfType<ManagementObject>().Count();
-                    // Any difference from Count alerts, including more rows than expected.
-                    if (i != Count)
-                    {
-                        LastMessage = String.Format(Properties.Resources.BadCount, i, Count);
+                    case WMIType.COUNT:
+                        int i;
+                        using (ManagementObjectCollection rows = query1.Get())
+                            i = rows.OfType<ManagementObject>().Count();
+                        // Any difference from Count alerts, including more rows than expected.
+                        if (i != Count)
+                        {
+                            LastMessage = String.Format(Properties.Resources.BadCount, i, Count);
+                            throw new NoLogException();
+                        }
+                        break;
+                    default:
+                        LastMessage = Properties.Resources.UnknownFunction;
                         throw new NoLogException();
-                    }
-                    break;
-                default:
-                    LastMessage = Properties.Resources.UnknownFunction;
-                    throw new NoLogException();
+                }
             }
         }
         public override MenuItem CreateMenu()

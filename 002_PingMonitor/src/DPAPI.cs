@@ -76,14 +76,14 @@ namespace PingMonitor
                     // In the UI the user is asked for the password and the encrypted form is
                     // copied to the clipboard to be pasted into the config; the plain password is
                     // still used for this run.
-                    var f = new F_AskPass() { Text = String.Format(Properties.Resources.EncryptionFor, propname) };
-                    if (f.ShowDialog() == DialogResult.OK)
-                    {
-                        PingMonitorEngine.IsNewCryptedPass = true;
-                        Clipboard.SetText(DPAPI.EncryptString(f.txt_pass.Text.ToSecureString(), Encoding.Unicode.GetBytes(propname)));
-                        MsgBox.Show(Properties.Resources.CryptedInClipboard, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Information);
-                        return f.txt_pass.Text.ToSecureString();
-                    }
+                    using (var f = new F_AskPass() { Text = String.Format(Properties.Resources.EncryptionFor, propname) })
+                        if (f.ShowDialog() == DialogResult.OK)
+                        {
+                            PingMonitorEngine.IsNewCryptedPass = true;
+                            Clipboard.SetText(DPAPI.EncryptString(f.txt_pass.Text.ToSecureString(), Encoding.Unicode.GetBytes(propname)));
+                            MsgBox.Show(Properties.Resources.CryptedInClipboard, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Information);
+                            return f.txt_pass.Text.ToSecureString();
+                        }
                 }
                 else
                     Utils.log.Error(String.Format(Properties.Resources.MustBeEncrypted, propname));

@@ -48,15 +48,15 @@ namespace PingMonitor
             {
                 if (PingMonitorEngine.IsUI)
                 {
-                    var f = new F_AskPass() { Text = String.Format(Properties.Resources.EncryptionFor, reader.Path) };
-                    if (f.ShowDialog() == DialogResult.OK)
-                    {
-                        PingMonitorEngine.IsNewCryptedPass = true;
-                        // The typed password is used for this load only; IsNullCryptedPass is not
-                        // what is set here, IsNewCryptedPass is raised to flag that the stored
-                        // value must be re-encrypted.
-                        return f.txt_pass.Text;
-                    }
+                    using (var f = new F_AskPass() { Text = String.Format(Properties.Resources.EncryptionFor, reader.Path) })
+                        if (f.ShowDialog() == DialogResult.OK)
+                        {
+                            PingMonitorEngine.IsNewCryptedPass = true;
+                            // The typed password is used for this load only; IsNullCryptedPass is
+                            // not what is set here, IsNewCryptedPass is raised to flag that the
+                            // stored value must be re-encrypted.
+                            return f.txt_pass.Text;
+                        }
                 }
                 else
                     Utils.log.Error(String.Format(Properties.Resources.MustBeEncrypted, reader.Path));

@@ -50,9 +50,11 @@ namespace PingMonitor
 
 		private void btn_Print_Click(object sender, EventArgs e)
 		{
-			PrintDocument pd = new PrintDocument() { OriginAtMargins = true };
-			pd.PrintPage += PrintPage;
-			pd.Print();
+			using (PrintDocument pd = new PrintDocument() { OriginAtMargins = true })
+			{
+				pd.PrintPage += PrintPage;
+				pd.Print();
+			}
 			// Print returns once every page is sent, and the form then ends with OK.
 			DialogResult = DialogResult.OK;
 			if (!Modal)
@@ -61,22 +63,24 @@ namespace PingMonitor
 
 		void PrintPage(object sender, PrintPageEventArgs e)
 		{
-			Font font = new Font("Courier new", 9);
-			// With OriginAtMargins set, (0,0) is the top-left margin corner, so the box starts at
-			// Point.Empty.
-			Rectangle rect = new Rectangle(Point.Empty, e.MarginBounds.Size);
-			StringFormat fmt = StringFormat.GenericTypographic;
-			fmt.SetTabStops(0, new float[] { 20 });
+			using (Font font = new Font("Courier new", 9))
+			{
+				// With OriginAtMargins set, (0,0) is the top-left margin corner, so the box starts at
+				// Point.Empty.
+				Rectangle rect = new Rectangle(Point.Empty, e.MarginBounds.Size);
+				StringFormat fmt = StringFormat.GenericTypographic;
+				fmt.SetTabStops(0, new float[] { 20 });
 
-			int charsFitted, linesFitted;
-			// charsFitted uses the same text, font, box and format that DrawString uses below.
-			e.Graphics.MeasureString(txt_LongMessage.Text, font, rect.Size, fmt, out charsFitted, out linesFitted);
+				int charsFitted, linesFitted;
+				// charsFitted uses the same text, font, box and format that DrawString uses below.
+				e.Graphics.MeasureString(txt_LongMessage.Text, font, rect.Size, fmt, out charsFitted, out linesFitted);
 
-			e.Graphics.DrawString(txt_LongMessage.Text, font, Brushes.Black, rect, fmt);
-			// The printed part is dropped so the next page starts where this one stopped. When
-			// printing ends, the on-screen text is empty.
-			txt_LongMessage.Text = txt_LongMessage.Text.Substring(charsFitted);
-			e.HasMorePages = txt_LongMessage.Text.Length > 0;
+				e.Graphics.DrawString(txt_LongMessage.Text, font, Brushes.Black, rect, fmt);
+				// The printed part is dropped so the next page starts where this one stopped. When
+				// printing ends, the on-screen text is empty.
+				txt_LongMessage.Text = txt_LongMessage.Text.Substring(charsFitted);
+				e.HasMorePages = txt_LongMessage.Text.Length > 0;
+			}
 		}
 
 		private void btn_Close_Click(object sender, EventArgs e)

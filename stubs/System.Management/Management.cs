@@ -71,7 +71,7 @@ namespace System.Management
         public string QueryString { get; }
     }
 
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         const string Condition = @"(\w+)\s*(<>|!=|<=|>=|=|<|>)\s*('[^']*'|""[^""]*""|[-+]?\d+(?:\.\d+)?|TRUE|FALSE)";
         static readonly Regex Select = new Regex(@"^\s*SELECT\s+(\*|\w+(?:\s*,\s*\w+)*)\s+FROM\s+(\w+)(?:\s+WHERE\s+(" + Condition + @"(?:\s+AND\s+" + Condition + @")*))?\s*$", RegexOptions.IgnoreCase);
@@ -86,6 +86,11 @@ namespace System.Management
         }
 
         public EnumerationOptions Options { get; } = new EnumerationOptions();
+
+        /// <summary>The stand-in holds no COM object, so there is nothing to release.</summary>
+        public void Dispose()
+        {
+        }
 
         public ManagementObjectCollection Get()
         {
@@ -141,7 +146,7 @@ namespace System.Management
         }
     }
 
-    public class ManagementObjectCollection : IEnumerable
+    public class ManagementObjectCollection : IEnumerable, IDisposable
     {
         readonly List<ManagementObject> _objects;
 
@@ -151,6 +156,11 @@ namespace System.Management
         }
 
         public IEnumerator GetEnumerator() => _objects.GetEnumerator();
+
+        /// <summary>The stand-in holds no COM object, so there is nothing to release.</summary>
+        public void Dispose()
+        {
+        }
     }
 
     public class ManagementObject
