@@ -63,10 +63,7 @@ namespace WinSCP
 
         public void Open(SessionOptions options)
         {
-            // An SSH host key can only be checked on a session that runs over SSH. SCP sessions are
-            // served over SFTP, on the same SSH server.
-            if (options.Protocol == Protocol.Ftp && !String.IsNullOrEmpty(options.SshHostKeyFingerprint))
-                throw new ArgumentException("SshHostKeyFingerprint is set for a session that does not run over SSH.");
+            // SCP sessions are served over SFTP, on the same SSH server.
             if (options.Protocol == Protocol.Ftp)
                 OpenFtp(options);
             else
@@ -96,6 +93,9 @@ namespace WinSCP
 
         void OpenFtp(SessionOptions options)
         {
+            // An SSH host key can only be checked on a session that runs over SSH.
+            if (!String.IsNullOrEmpty(options.SshHostKeyFingerprint))
+                throw new ArgumentException("SshHostKeyFingerprint is set for a session that does not run over SSH.");
             _ftp = new FtpClient(options.HostName, options.UserName, options.Password, options.PortNumber);
             _ftp.Config.EncryptionMode = options.FtpSecure == FtpSecure.Explicit ? FtpEncryptionMode.Explicit
                 : options.FtpSecure == FtpSecure.Implicit ? FtpEncryptionMode.Implicit : FtpEncryptionMode.None;
