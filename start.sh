@@ -13,4 +13,4 @@ if [ -z "${DISPLAY:-}" ]; then
 fi
 pgrep -x trayer >/dev/null || { trayer --edge top --align right --widthtype request --height 24 & sleep 1; }
 export PATH="$PWD/stubs/bin:$PATH" MONO_IOMAP=all PINGMONITOR_WMI_ROOT="${PINGMONITOR_WMI_ROOT:-$PWD/examples/wmi}"
-exec mono 002_PingMonitor/bin/Debug/net48/PingMonitor.exe "$list"
+exec mono PingMonitor/bin/Debug/net48/PingMonitor.exe "$list"
