@@ -12,7 +12,7 @@ namespace PingMonitor
     /// Runs a WQL query against a remote host and alerts on either the maximum of a numeric
     /// property or the exact row count.
     /// </summary>
-    [JsonObject(Newtonsoft.Json.MemberSerialization.OptIn)]
+    [JsonObject(MemberSerialization.OptIn)]
     public class CheckWMI : Check
     {
         [JsonProperty(Required = Required.Always)]

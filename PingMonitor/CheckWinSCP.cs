@@ -17,7 +17,7 @@ namespace PingMonitor
     /// Scheduled check that lists remote files over WinSCP and raises an alert through
     /// NoLogException when the count crosses NBFiles in the direction set by Type.
     /// </summary>
-    [JsonObject(Newtonsoft.Json.MemberSerialization.OptIn)]
+    [JsonObject(MemberSerialization.OptIn)]
     public class CheckWinSCP : Check
     {
         public enum WSType
@@ -208,9 +208,9 @@ namespace PingMonitor
             IEnumerable<RemoteFileInfo> e = session.EnumerateRemoteFiles(di, String.IsNullOrEmpty(SearchPattern) ? null : SearchPattern, EnumerationOptions.None).OrderByDescending(s => s.LastWriteTime);
 
             if (NBDays > 0)
-                e = e.Where(f => f.LastWriteTime >= System.DateTime.Now.AddDays(-NBDays));
+                e = e.Where(f => f.LastWriteTime >= DateTime.Now.AddDays(-NBDays));
             else if (NBDays < 0)
-                e = e.Where(f => f.LastWriteTime <= System.DateTime.Now.AddDays(NBDays));
+                e = e.Where(f => f.LastWriteTime <= DateTime.Now.AddDays(NBDays));
 
             // Files no newer than the acknowledged cutoff are hidden, so an alert the user has
             // accepted does not fire again.
@@ -235,9 +235,9 @@ namespace PingMonitor
                 // track the files inside it. For example, with NBDays 2 a directory up to 3 days
                 // old is still scanned.
                 if (NBDays > 0)
-                    cl = cl.Where(f => f.LastWriteTime >= System.DateTime.Now.AddDays(-1 - NBDays));
+                    cl = cl.Where(f => f.LastWriteTime >= DateTime.Now.AddDays(-1 - NBDays));
                 else if (NBDays < 0)
-                    cl = cl.Where(f => f.LastWriteTime <= System.DateTime.Now.AddDays(1 + NBDays));
+                    cl = cl.Where(f => f.LastWriteTime <= DateTime.Now.AddDays(1 + NBDays));
 
                 foreach (RemoteFileInfo f in cl)
                     foreach (RemoteFileInfo fr in RecursiveGetFiles(session, depth, f.FullName))

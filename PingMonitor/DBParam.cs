@@ -5,21 +5,21 @@ namespace PingMonitor
     /// <summary>
     /// Named parameter base type; subclasses fix the value as text or as a decimal.
     /// </summary>
-    [JsonObject(Newtonsoft.Json.MemberSerialization.OptIn)]
+    [JsonObject(MemberSerialization.OptIn)]
     public abstract class DBParam
     {
         [JsonProperty(Required = Required.Always)]
         public string ParamName { get; set; }
     }
 
-    [JsonObject(Newtonsoft.Json.MemberSerialization.OptIn)]
+    [JsonObject(MemberSerialization.OptIn)]
     public class DBParamString : DBParam
     {
         [JsonProperty(Required = Required.Always)]
         public string ParamValue { get; set; }
     }
 
-    [JsonObject(Newtonsoft.Json.MemberSerialization.OptIn)]
+    [JsonObject(MemberSerialization.OptIn)]
     public class DBParamNumber : DBParam
     {
         [JsonProperty(Required = Required.Always)]

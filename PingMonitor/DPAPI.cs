@@ -39,15 +39,15 @@ namespace PingMonitor
         public static string ToInsecureString(this SecureString input)
         {
             if (input == null) return null;
-            var ptr = System.Runtime.InteropServices.Marshal.SecureStringToBSTR(input);
+            var ptr = Marshal.SecureStringToBSTR(input);
             try
             {
-                return System.Runtime.InteropServices.Marshal.PtrToStringBSTR(ptr);
+                return Marshal.PtrToStringBSTR(ptr);
             }
             finally
             {
                 // Zeroes the unmanaged copy before it is freed.
-                System.Runtime.InteropServices.Marshal.ZeroFreeBSTR(ptr);
+                Marshal.ZeroFreeBSTR(ptr);
             }
         }
 

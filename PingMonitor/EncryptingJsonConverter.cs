@@ -10,7 +10,7 @@ namespace PingMonitor
     /// Encrypts string properties in JSON when encryption is enabled. The entropy is the last
     /// segment of the JSON path, meaning the property name.
     /// </summary>
-    public class EncryptingJsonConverter : Newtonsoft.Json.JsonConverter
+    public class EncryptingJsonConverter : JsonConverter
     {
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
