@@ -52,7 +52,7 @@ namespace PingMonitor
             m.Connect();
 
             ObjectQuery oq = new ObjectQuery(Wql);
-            using (ManagementObjectSearcher query1 = new ManagementObjectSearcher(m, oq)
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(m, oq)
             {
                 Options = { Timeout = TimeSpan.FromMilliseconds(Timeout) }
             })
@@ -62,7 +62,7 @@ namespace PingMonitor
                     case WMIType.MAX:
                         // Starts at 0, so an empty result reports a maximum of 0 and never alerts.
                         ulong max = 0;
-                        using (ManagementObjectCollection rows = query1.Get())
+                        using (ManagementObjectCollection rows = searcher.Get())
                             foreach (ManagementObject o in rows.OfType<ManagementObject>())
                             {
                                 // Every returned object must carry Property with a value
@@ -83,7 +83,7 @@ namespace PingMonitor
 
                     case WMIType.COUNT:
                         int i;
-                        using (ManagementObjectCollection rows = query1.Get())
+                        using (ManagementObjectCollection rows = searcher.Get())
                             i = rows.OfType<ManagementObject>().Count();
                         // Any difference from Count alerts, including more rows than expected.
                         if (i != Count)

@@ -36,13 +36,13 @@ namespace PingMonitor
             if (!Properties.Settings.Default.Encryption)
                 return reader.Value;
 
-            string encryptedsecredInput = reader.Value as string;
+            string encryptedInput = reader.Value as string;
             // Null or empty values are returned unchanged and never decrypted.
-            if (String.IsNullOrEmpty(encryptedsecredInput))
+            if (String.IsNullOrEmpty(encryptedInput))
                 return reader.Value;
             try
             {
-                return DPAPI.DecryptString(encryptedsecredInput, Encoding.Unicode.GetBytes(reader.Path.Split(new[] { '.' }, StringSplitOptions.RemoveEmptyEntries).Last())).ToInsecureString();
+                return DPAPI.DecryptString(encryptedInput, Encoding.Unicode.GetBytes(reader.Path.Split(new[] { '.' }, StringSplitOptions.RemoveEmptyEntries).Last())).ToInsecureString();
             }
             catch
             {
@@ -52,9 +52,8 @@ namespace PingMonitor
                         if (f.ShowDialog() == DialogResult.OK)
                         {
                             PingMonitorEngine.IsNewCryptedPass = true;
-                            // The typed password is used for this load only; IsNullCryptedPass is
-                            // not what is set here, IsNewCryptedPass is raised to flag that the
-                            // stored value must be re-encrypted.
+                            // The typed password is used for this load only; IsNewCryptedPass
+                            // flags that the stored value must be re-encrypted.
                             return f.txt_pass.Text;
                         }
                 }

@@ -95,11 +95,11 @@ namespace PingMonitor
             // picks out this box rather than another dialog.
             if (code == 5 && Native.GetClassName(wParam) == "#32770")
             {
-                string _title = Native.GetWindowText(wParam);
+                string title = Native.GetWindowText(wParam);
                 // 0xFFFF is the control ID of the message text in a standard message box.
-                string _msg = Native.GetDlgItemText(wParam, 0xFFFF);
+                string msg = Native.GetDlgItemText(wParam, 0xFFFF);
 
-                if ((_title == MsgBox._title) && (_msg == MsgBox._msg))
+                if ((title == _title) && (msg == _msg))
                 {
                     nButton = 0;
                     Native.EnumChildWindows(wParam, _enumChildDelegate, IntPtr.Zero);
