@@ -26,8 +26,7 @@ namespace PingMonitor
                 // credentials only for outbound network access.
                 if (Native.LogonUser(username, domain, password, Native.LOGON32_LOGON_NEW_CREDENTIALS, Native.LOGON32_PROVIDER_WINNT50, ref _TokenHandle))
                 {
-                    WindowsIdentity newId = new WindowsIdentity(_TokenHandle);
-                    _WindowsImpersonationContext = newId.Impersonate();
+                    _WindowsImpersonationContext = new WindowsIdentity(_TokenHandle).Impersonate();
                 }
             }
             catch

@@ -107,7 +107,7 @@ namespace PingMonitor
                     // caption.
                     if (nButton == 1)
                     {
-                        IntPtr button_cancel_handle = Native.GetDlgItem(wParam, 2);
+                        IntPtr button_cancel_handle = Native.GetDlgItem(wParam, MBCancel);
                         if ((button_cancel_handle != IntPtr.Zero) && (OK != null))
                             Native.SetWindowText(button_cancel_handle, OK);
                     }
